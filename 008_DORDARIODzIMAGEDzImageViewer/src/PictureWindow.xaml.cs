@@ -853,7 +853,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			scrollviewer.ScrollToLeftEnd();
 		}
 
-		private List<CategorySearchResult> GetCategoryList(string text = null)
+		internal static List<CategorySearchResult> GetCategoryList(string text = null)
 		{
 			var lda = new Models.LinqDBAccess();
 			lda.cbfunc = delegate (Models.LinqDBAccess.CustomDataContext ctx)

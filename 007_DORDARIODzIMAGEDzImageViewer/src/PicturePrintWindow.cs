@@ -262,7 +262,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				while (mp.DownloadProgress < 1 || mp.NaturalVideoWidth == 0 || mp.NaturalVideoHeight == 0)
 				{
 					Task.Delay(100).Wait();
-					if (--count <= 0) throw new Exception("動画の読み込みに失敗しました。");
+					if (--count <= 0) { mp.Close(); throw new Exception("動画の読み込みに失敗しました。"); }
 				}
 				Task.Delay(1000).Wait();
 				var size = new Size(mp.NaturalVideoWidth, mp.NaturalVideoHeight);
@@ -275,6 +275,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				// round-tripped through PNG into a frozen, decoded bitmap.
 				var rtb = new RenderTargetBitmap((int)size.Width, (int)size.Height, 96, 96, PixelFormats.Pbgra32);
 				rtb.Render(dv);
+				mp.Close();
 				var enc = new PngBitmapEncoder();
 				enc.Frames.Add(BitmapFrame.Create(rtb));
 
@@ -289,7 +290,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			}
 			else
 			{
-				using (var f = new FileStream(info.ImagePath, FileMode.Open))
+				using (var f = new FileStream(info.ImagePath, FileMode.Open, FileAccess.Read))
 				{
 					// OnLoad decodes the pixels immediately, so the file can be closed when the
 					// using block ends.

@@ -1039,14 +1039,15 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				}
 			}
 
-			// 保存
-			SaveInfo(uiinfo, markingobject);
+			// 保存（失敗した場合は遷移しない）
+			var saved = SaveInfo(uiinfo, markingobject);
+			if (!saved) MessageBox.Show(TextResources.s013_c04_no0001, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
 			if (uiinfo != null)
 				ownerfunc?.Invoke("RefreshTabData", null);
 
 			NormalizeButtonInfoSave();
 			NormalizeMarkingButton();
-			return true;
+			return saved;
 		}
 
 		private Models.VPicturesInformation GetUIInfo()

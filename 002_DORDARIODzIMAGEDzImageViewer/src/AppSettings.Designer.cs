@@ -22,7 +22,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer {
 
         public string ImageFileDir { get { return System.IO.Path.Combine(Default.DataDir, "image"); } }
         public string MultiImageFileDir { get { return System.IO.Path.Combine(Default.DataDir, "multiviewimage" ); } }
-        public string ThumbnailImageFileDir { get { return System.IO.Path.Combine(Default.DataDir, "multiviewimage"); } }
+        public string ThumbnailImageFileDir { get { return System.IO.Path.Combine(Default.DataDir, "thumbnail"); } }
         public string TemporaryDir { get { return System.IO.Path.Combine(Default.DataDir, "temp"); } }
 
         public string DBFileDir { get { return System.IO.Path.Combine(Default.DataDir, "db"); } }
@@ -105,9 +105,10 @@ namespace DORDARIO.DzIMAGE.DzImageViewer {
                     psi.Arguments = $@"/c copy /Y ""{f_xml}"" ""{f_config}""";
                     psi.Verb = "runas";
                     try {
-                        var p = System.Diagnostics.Process.Start(psi);
-                        p.WaitForExit();
-                        ret = p.ExitCode == 0;
+                        using (var p = System.Diagnostics.Process.Start(psi)) {
+                            p.WaitForExit();
+                            ret = p.ExitCode == 0;
+                        }
                         if(ret)Default.DataDir = null;
                     } catch { }
                     //temp配下のXMLファイルを削除

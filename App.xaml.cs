@@ -27,7 +27,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         /// <summary>
         /// Skip(1) drops the executable path, so only the real arguments are searched.
         /// </summary>
-        private bool iai = Environment.GetCommandLineArgs().Skip(1).Contains("/InitializeAfterInstall");
+        private bool initialize_after_install = Environment.GetCommandLineArgs().Skip(1).Contains("/InitializeAfterInstall");
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -56,14 +56,14 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             // Another session on the machine is already running the viewer, so the exit code is
             // -2. The local mutex is owned here, so it is released before it is closed.
             if (!global_acquired) {
-                if (!iai) MessageBox.Show(I18n.TextResources.s099_c01_no0003, "D'z IMAGE Viewer", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (!initialize_after_install) MessageBox.Show(I18n.TextResources.s099_c01_no0003, "D'z IMAGE Viewer", MessageBoxButton.OK, MessageBoxImage.Error);
                 if (mutex_global != null) { mutex_global.Close(); mutex_global = null; }
                 if (mutex_local != null) { mutex_local.ReleaseMutex(); mutex_local.Close(); mutex_local = null; }
                 this.Shutdown(-2); return;
             }
 
             // The install result (0 to 3) becomes the process exit code.
-            if (iai) {
+            if (initialize_after_install) {
                 int rtn = InitializeAfterInstall();
                 this.Shutdown(rtn);
             } else {
@@ -89,7 +89,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             // mutex_global is non-null only when both mutexes were taken. The global mutex is
             // released first, then the local one.
             if (mutex_global != null) {
-                if (!iai) OperationLogClass.OperationLog.Write("アプリ終了");
+                if (!initialize_after_install) OperationLogClass.OperationLog.Write("アプリ終了");
                 mutex_global.ReleaseMutex();
                 mutex_global.Close();
                 mutex_global = null;

@@ -166,9 +166,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 {
                     int prefix = AppSettings.Default.DataDir.Length + 1;
                     var dirs = Directory.EnumerateDirectories(AppSettings.Default.DataDir, "*", SearchOption.AllDirectories);
-                    var txts = Directory.EnumerateFiles(AppSettings.Default.DataDir, "*", SearchOption.AllDirectories);
+                    var files = Directory.EnumerateFiles(AppSettings.Default.DataDir, "*", SearchOption.AllDirectories);
 
-                    num_max = dirs.Count() + txts.Count();
+                    num_max = dirs.Count() + files.Count();
                     num_now = 0;
                     DoNotify(BackupCBStatus.READY);
 
@@ -186,7 +186,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                         num_now++;
                     }
 
-                    foreach (var i in txts)
+                    foreach (var i in files)
                     {
                         if (Interlocked.Read(ref cancel) == 1)
                             return DoNotify(BackupCBStatus.CANCELED);

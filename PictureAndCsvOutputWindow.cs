@@ -33,12 +33,12 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
 				var p = new WaitWindow.WaitParams
 				{
-					func = (o) => func((func_params)o),
-					obj = new func_params { items = items, dst_dir = initial_dir },
+					func = (o) => output_func((output_params)o),
+					obj = new output_params { items = items, dst_dir = initial_dir },
 					title = title,
 				};
 
-				var r = (func_results)WaitWindow.DoWait(p);
+				var r = (output_results)WaitWindow.DoWait(p);
 				num += r.num;
 				if (r.e == null)
 				{
@@ -58,13 +58,13 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			}
 		}
 
-		private static func_results func(func_params p)
+		private static output_results output_func(output_params p)
 		{
 			var items = p.items;
 			var dst_dir = p.dst_dir;
-			var r = new func_results();
+			var r = new output_results();
 			var csv_name = ($"{DateTime.Now:yyyyMMddHHmmss}");
-			var doctor_code_list = new List<string>();
+			var patient_code_list = new List<string>();
 			var sb = new StringBuilder();
 
 			try
@@ -84,15 +84,15 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 					}
 
 					var patientcode = a.PatientCode;
-					var patient_index = doctor_code_list.IndexOf(patientcode);
+					var patient_index = patient_code_list.IndexOf(patientcode);
 					if (patient_index < 0)
 					{
-						patient_index = doctor_code_list.Count();
-						doctor_code_list.Add(patientcode);
+						patient_index = patient_code_list.Count();
+						patient_code_list.Add(patientcode);
 					}
 
 					var csvlist =
-						cvf
+						csv_fields
 						(
 							$"{csv_name}_{patient_index + 1:D5}",
 							a.DoctorCode ?? "",
@@ -130,7 +130,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			return r;
 		}
 
-		private static List<string> cvf(params string[] src)
+		private static List<string> csv_fields(params string[] src)
 		{
 			var r = new List<string>();
 			foreach (var j in src)
@@ -141,13 +141,13 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			return r;
 		}
 
-		private class func_params
+		private class output_params
 		{
 			public IEnumerable<int> items;
 			public string dst_dir;
 		}
 
-		private class func_results
+		private class output_results
 		{
 			public int num = 0;
 			public Exception e = null;

@@ -1500,11 +1500,11 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     UncheckMarkingButtons();
                     break;
                 case "GetCursorFn":
-                    Func<string, Cursor> gcfn = (string s) => GetMarkingCursor(s);
-                    return gcfn;
+                    Func<string, Cursor> cursorfn = (string s) => GetMarkingCursor(s);
+                    return cursorfn;
                 case "GetTempEnableSaveFn":
-                    Action<bool> geesfn = (bool b) => TempEnableMarkingSaveButton(b);
-                    return geesfn;
+                    Action<bool> tempenablesavefn = (bool b) => TempEnableMarkingSaveButton(b);
+                    return tempenablesavefn;
                 case "GetFakeUndoButton":
                     return Marking_Fake_Undo;
             }

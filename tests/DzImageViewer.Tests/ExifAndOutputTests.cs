@@ -132,11 +132,11 @@ namespace DzImageViewer.Tests
 		static (int num, Exception e) RunOutput(int[] ids, string dst)
 		{
 			var type = typeof(PictureAndCsvOutputWindow);
-			var ptype = type.GetNestedType("func_params", BindingFlags.NonPublic);
+			var ptype = type.GetNestedType("output_params", BindingFlags.NonPublic);
 			var p = Activator.CreateInstance(ptype, true);
 			ptype.GetField("items").SetValue(p, ids);
 			ptype.GetField("dst_dir").SetValue(p, dst);
-			var r = type.GetMethod("func", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new[] { p });
+			var r = type.GetMethod("output_func", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new[] { p });
 			return ((int)r.GetType().GetField("num").GetValue(r), (Exception)r.GetType().GetField("e").GetValue(r));
 		}
 	}

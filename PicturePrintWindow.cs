@@ -113,7 +113,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 					}
 					catch (Exception e)
 					{
-						DORDARIO.DzIMAGE.DzImageViewer.DebugLogClass.DebugLog.WriteLines(new string[] { "[印刷]", e.Message });
+						DebugLogClass.DebugLog.WriteLines(new string[] { "[印刷]", e.Message });
 					}
 				}, null);
 				return result;
@@ -122,7 +122,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			// failed to load; the exception text is only logged.
 			if (!(bool)WaitWindow.DoWait(wait))
 			{
-				MessageBox.Show(DORDARIO.DzIMAGE.DzImageViewer.I18n.TextResources.s002_c99_no0002, DORDARIO.DzIMAGE.DzImageViewer.I18n.TextResources.s002_c99_no0001, MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show(I18n.TextResources.s002_c99_no0002, I18n.TextResources.s002_c99_no0001, MessageBoxButton.OK, MessageBoxImage.Error);
 				return;
 			}
 		}
@@ -204,7 +204,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			if (preview)
 			{
 				var pw = new PrintPreviewWindow();
-				pw.viewer.Document = fd as IDocumentPaginatorSource;
+				pw.viewer.Document = fd;
 				pw.viewer.FitToMaxPagesAcross(1);
 				// Closing the preview without its Print command cancels the whole job.
 				if (pw.ShowDialog() != true) return;
@@ -225,9 +225,8 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			ret.LoadImage(ownerfunc);
 			if (this.print_marking) ret.LoadMarkingImage();
 
-			var s = new Size(page_size.Width, page_size.Height);
-			ret.Measure(s);
-			ret.Arrange(new Rect(s));
+			ret.Measure(page_size);
+			ret.Arrange(new Rect(page_size));
 			ret.UpdateLayout();
 
 			return ret;
@@ -317,7 +316,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			}
 			if (rot == null)
 			{
-				this.PrintDataImage.Source = bmp as ImageSource;
+				this.PrintDataImage.Source = bmp;
 				this.PrintDataImage.UpdateLayout();
 				return;
 			}
@@ -325,9 +324,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			TransformedBitmap tmbmp = new TransformedBitmap();
 			tmbmp.BeginInit();
 			tmbmp.Source = bmp;
-			tmbmp.Transform = rot as Transform;
+			tmbmp.Transform = rot;
 			tmbmp.EndInit();
-			this.PrintDataImage.Source = tmbmp as ImageSource;
+			this.PrintDataImage.Source = tmbmp;
 			this.PrintDataImage.UpdateLayout();
 		}
 
@@ -394,9 +393,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			if (info.IsMovie) return;
 
 			var bmp = PrintDataImage.Source as BitmapSource;
-			int pic_id = info.Id;
-			Size size = new Size(bmp.PixelWidth, bmp.PixelHeight);
-			this.MarkingImage.Source = PictureMarkingClass.MakeMarkingImage(pic_id, size, info.Orientation ?? 0);
+			this.MarkingImage.Source = PictureMarkingClass.MakeMarkingImage(info.Id, new Size(bmp.PixelWidth, bmp.PixelHeight), info.Orientation ?? 0);
 		}
 	}
 

@@ -120,8 +120,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				return ctx.GetTable<Models.VPicturesInformation>()
 					.Where(t => t.Id == pic_ids.ElementAt(pic_index) && !t.DeletFlag).Single();
 			};
-			var res = lda.DoAccess();
-			return res as Models.VPicturesInformation;
+			return lda.DoAccess() as Models.VPicturesInformation;
 		}
 
 		private void LoadPictureInfo()
@@ -186,31 +185,28 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 						switch(info.Orientation)
 						{
 							case 3: // 180度回転
-								var rt180 = new RotateTransform(180);
 								var tb180 = new TransformedBitmap();
 								tb180.BeginInit();
 								tb180.Source = wbmp;
-								tb180.Transform = rt180;
+								tb180.Transform = new RotateTransform(180);
 								tb180.EndInit();
 								tb180.Freeze();
 								_PictureImage.Source = tb180;
 								break;
 							case 6: // 90度回転
-								var rt90 = new RotateTransform(90);
 								var tb90 = new TransformedBitmap();
 								tb90.BeginInit();
 								tb90.Source = wbmp;
-								tb90.Transform = rt90;
+								tb90.Transform = new RotateTransform(90);
 								tb90.EndInit();
 								tb90.Freeze();
 								_PictureImage.Source = tb90;
 								break;
 							case 8: // 270度回転
-								var rt270 = new RotateTransform(270);
 								var tb270 = new TransformedBitmap();
 								tb270.BeginInit();
 								tb270.Source = wbmp;
-								tb270.Transform = rt270;
+								tb270.Transform = new RotateTransform(270);
 								tb270.EndInit();
 								tb270.Freeze();
 								_PictureImage.Source = tb270;
@@ -233,8 +229,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 		{
 			_PictureMediaElement.MediaOpened -= _PictureMediaElement_MediaOpened;
 			_PictureMediaElement.MediaFailed -= _PictureMediaElement_MediaOpened;
-			var ret = (e.RoutedEvent.Name == "MediaOpened");
-			_tcs_mediaopened.TrySetResult(ret);
+			_tcs_mediaopened.TrySetResult(e.RoutedEvent.Name == "MediaOpened");
 		}
 
 		private TimeSpan GetMoviePosition()
@@ -432,11 +427,11 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
 		private void Zoom_Expansion_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			DoZoom(1, e as MouseEventArgs);
+			DoZoom(1, e);
 		}
 		private void Zoom_Shrink_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			DoZoom(-1, e as MouseEventArgs);
+			DoZoom(-1, e);
 		}
 
 		private void PictureImage_MouseWheel(object sender, MouseWheelEventArgs e)
@@ -448,7 +443,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			var delta = Math.Sign(e.Delta);
 			if (delta == 0) return;
 
-			DoZoom(delta, e as MouseEventArgs);
+			DoZoom(delta, e);
 		}
 
 		private void ResetZoom()
@@ -626,8 +621,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			var iw = PictureImage.ActualWidth;
 			var ih = PictureImage.ActualHeight;
 			var pos = e.GetPosition(PictureImage);
-			var pt = new Point((pos.X * source_size.Width) / iw, (pos.Y * source_size.Height) / ih);
-			return pt;
+			return new Point((pos.X * source_size.Width) / iw, (pos.Y * source_size.Height) / ih);
 		}
 
 		/// <summary>
@@ -1188,7 +1182,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			_PictureMediaElement.LoadedBehavior = MediaState.Manual;
 			_PictureMediaElement.Play();
 			_PictureMediaElement.Pause();
-			_PictureMediaElement.Position = new TimeSpan(0);
+			_PictureMediaElement.Position = TimeSpan.Zero;
 			ControlMovie("Pause");
 			SetMovieTimer(true);
 			SetMovieSliderValueChangedEvent(true);
@@ -1258,7 +1252,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 					moviestate = MoviesState.PAUSE;
 					_PictureMediaElement.Stop();
 					SetMovieSliderValueChangedEvent(false);
-					_PictureMediaElement.Position = new TimeSpan(0);
+					_PictureMediaElement.Position = TimeSpan.Zero;
 					MovieSlider.Value = 0;
 					UpdateMovieTimeText();
 					SetMovieSliderValueChangedEvent(true);
@@ -1541,7 +1535,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     kind = PictureMarking.PictureMarkingClass.Kind.POLYLINE;
                 }
 
-                if (kind != 0)
+                if (kind != PictureMarking.PictureMarkingClass.Kind.NONE)
                 {
                     /* マーキングに関するツールが選択されている場合は、新規マーキングの作成になる
 					 */
